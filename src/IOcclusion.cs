@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using UnityEngine;
+public class IOcclusion : MonoBehaviour
+{
+    public virtual List<GameObject> GetOcclusions()
+    {
+        return null;
+    }
+}

@@ -1,0 +1,6 @@
+public enum LanguageCode
+{
+	hans,
+	hant,
+	unknown
+}

@@ -1,0 +1,6 @@
+public enum LightmapTime
+{
+	Day,
+	Night,
+	None
+}

@@ -1,0 +1,1 @@
+public delegate void OnServerResponse<ResponseT>(string httpErr, ResponseT response);

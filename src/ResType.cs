@@ -1,0 +1,11 @@
+using System;
+
+public enum ResType
+{
+	Model,
+	Mat,
+	Tex,
+	Action,
+	Fx,
+	Sound
+}

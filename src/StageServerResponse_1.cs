@@ -1,0 +1,1 @@
+public delegate bool StageServerResponse<ResponseT>(string httpErr, ResponseT response);

@@ -1,0 +1,6 @@
+public enum UpdateState
+{
+	CheckResource,
+	Update,
+	unZip
+}
