@@ -260,9 +260,10 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 	IEnumerator SaveDownloadStream(byte[] resource, string path, Action<UpdateState, int, int> showDownloadState, Action<bool> onFinished)
 	{
 		bool hasCode = false;
+		CheckDirectory (path);
 		using (FileStream fs = new FileStream(path + "/" + SingletonScriptable<PathManager>.instance.resourcePackageLock, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite)) {
 			MemoryStream ms = new MemoryStream (resource);
-			ICSharpCode.SharpZipLib.Zip.ZipFile zipInstance = new ICSharpCode.SharpZipLib.Zip.ZipFile (ms, "ZIP_PASSWORD_PLACEHOLDER".ToCharArray ());
+			ICSharpCode.SharpZipLib.Zip.ZipFile zipInstance = new ICSharpCode.SharpZipLib.Zip.ZipFile (ms) { Password = "ZIP_PASSWORD_PLACEHOLDER" };
 			bool first = true;
 			foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry zipEnt in zipInstance) {
 				if (zipEnt.CompressionMethod == ICSharpCode.SharpZipLib.Zip.CompressionMethod.Deflated &&

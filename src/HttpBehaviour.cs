@@ -9,7 +9,6 @@ using ProtoBuf;
 using UnityEngine;
 using Xxtea;
 
-public delegate void OnServerResponse<ResponseT>(string httpErr, ResponseT response);
 public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
 {
 

@@ -8,7 +8,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Pathfinding.Serialization.JsonFx;
 
 public class SysDelegate
 {

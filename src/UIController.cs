@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LocalUtils;
 using LocalUtils.Animations;
-using LocalModels.Bundles;
-using LocalServices;
+using UIDelegate = MarkChangedHelper;
 
 public class UIController : SingletonBehaviour<UIController>
 {

@@ -2,5 +2,6 @@ public enum UpdateState
 {
 	CheckResource,
 	Update,
-	unZip
+	unZip,
+	Decompress = unZip
 }
