@@ -18,4 +18,24 @@ public abstract class AbstractWWWAdapter
 
     public abstract string error
     { get;}
+
+    public bool isTimeout;
+
+    public System.Collections.IEnumerator Run(float timeoutSec, System.Action onTimeout, System.Action<float> progress)
+    {
+        float end = Time.realtimeSinceStartup + timeoutSec;
+        while (!isDone)
+        {
+            if (Time.realtimeSinceStartup > end)
+            {
+                isTimeout = true;
+                if (onTimeout != null)
+                    onTimeout();
+                yield break;
+            }
+            if (progress != null)
+                progress(this.progress);
+            yield return null;
+        }
+    }
 }

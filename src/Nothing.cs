@@ -1,0 +1,6 @@
+/// <summary>
+/// Response type of a request whose answer has no body.
+/// </summary>
+public class Nothing
+{
+}
