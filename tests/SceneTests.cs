@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The start window's manager, as the code assembly would hand it in.</summary>
+public class TestStartUIManager : UIManager { }
+
+[Collection("game")]
+public class SceneTests
+{
+    [Fact]
+    public void SessionExpiryClearsStatusRereadsServerAndGoesBackToStart()
+    {
+        bool cached = false;
+        ObjectCache.instance.CacheAssets(false, "UIWindow", null, () => cached = true, "ui_win_start");
+        Game.Run(() => cached);
+        GameObject start = (GameObject)ObjectCache.instance.SharedObject("ui_win_start");
+        if (start.GetComponent<TestStartUIManager>() == null)
+            start.AddComponent<TestStartUIManager>();
+        string url = HttpBehaviour.instance.serverURL;
+        HttpBehaviour.instance.serverURL = "http://localhost:1/stale/";
+        LocalPlayerData.CurrentZoneName = "zone1";
+
+        MsgCenterT<int>.instance.Broadcast(SysMsgDef.Notify_SessionExpired, null);
+        Game.Run(() => UIController.instance.uiManager is TestStartUIManager && !UIController.instance.IsShowingWindow);
+        Assert.Equal(string.Empty, LocalPlayerData.CurrentZoneName);
+        Assert.Equal(url, HttpBehaviour.instance.serverURL);
+        Assert.Equal("ui_win_start", UIController.instance.uiManager.name);
+
+        bool back = false;
+        UIController.instance.ResetMain(Host.MainWindow, false, () => back = true);
+        Game.Run(() => back);
+    }
+
+    [Fact]
+    public void SceneHelpersApplyTheirSettings()
+    {
+        Camera camera = Object.FindObjectOfType<Camera>();
+        Assert.Equal(Screen.height / 2, camera.orthographicSize);
+        Assert.Equal(TransparencySortMode.Orthographic, camera.transparencySortMode);
+
+        int width = Screen.width, height = Screen.height;
+        Screen.width = 1200;
+        Screen.height = 1920;
+        ScaleManager.instance.Init();
+        Assert.Equal(1.5f, ScaleManager.instance.XRate, 3);
+        Assert.Equal(1200f / 720f, ScaleManager.instance.YRate, 3);
+        Assert.Equal(1.5f, ScaleManager.instance.Scale, 3);
+
+        Screen.width = 1920;
+        Screen.height = 1080;
+        GameObject logo = new GameObject("Logo");
+        logo.SetActive(false);
+        LogoScript script = logo.AddComponent<LogoScript>();
+        script.background = new GameObject("background").AddComponent<UISprite>();
+        script.slider = new GameObject("slider").AddComponent<UISlider>();
+        script.alert = new GameObject("alert");
+        script.background.transform.parent = script.slider.transform.parent = script.alert.transform.parent = logo.transform;
+        logo.SetActive(true);
+        Assert.Equal(1.6875f, logo.transform.localScale.x, 4);
+        Assert.Equal(2f / 1.6875f, script.background.transform.localScale.x, 4);
+        Assert.False(script.slider.gameObject.activeSelf);
+        Assert.False(script.alert.activeSelf);
+        Object.DestroyImmediate(logo);
+        Screen.width = width;
+        Screen.height = height;
+        ScaleManager.instance.Init();
+
+        GameObject who = null;
+        List<SceneSoldierAniRec> played = null;
+        CoreDelegate.playSceneSoldierAni = (go, list) => { who = go; played = list; };
+        SceneSoldierAni soldiers = new GameObject("soldiers").AddComponent<SceneSoldierAni>();
+        soldiers.ssList = new List<SceneSoldierAniRec> { new SceneSoldierAniRec() };
+        Animation animation = new GameObject("ani").AddComponent<Animation>();
+        animation.AddClip(new AnimationClip(), "idle");
+        animation.AddClip(new AnimationClip(), "win");
+        animation.gameObject.AddComponent<AniSpeed>();
+        Game.Frames(1);
+        Assert.Same(soldiers.gameObject, who);
+        Assert.Same(soldiers.ssList, played);
+        Assert.Equal(0.5f, animation["idle"].speed);
+        Assert.Equal(0.5f, animation["win"].speed);
+        Object.Destroy(soldiers.gameObject);
+        Object.Destroy(animation.gameObject);
+    }
+
+    [Fact]
+    public void CodeHelperFindsTypesInTheCodeAssemblyThenInThisOne()
+    {
+        System.Type main = CodeHelper.instance.GetType("mainUIManager");
+        Assert.Equal("Code", main.Assembly.GetName().Name);
+        Assert.Equal(typeof(InitScene), CodeHelper.instance.GetType("initscene"));
+        Assert.Null(CodeHelper.instance.GetType("NoSuchUIManager"));
+
+        Host.InstallCode();
+        CodeHelper.instance.Refresh();
+        Assert.NotSame(main, CodeHelper.instance.GetType("mainUIManager"));
+        File.Delete(Path.Combine(PathManager.instance.DownloadPath, PathManager.instance.codeFile));
+    }
+
+    [Fact]
+    public void InitManagerRunsInitScenesStepsAfterAnUpdateAndOnClear()
+    {
+        string file = Path.Combine(PathManager.instance.DownloadPath, "Language/zh-Hans.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "Hint = Updated hint\n");
+        InitManager.instance.afterUpdate(true, false);
+        Game.Frames(2);
+        Assert.Equal("Updated hint", Localization.instance.Get("Hint"));
+        File.Delete(file);
+        ResourceManager.instance.Refresh();
+        Localization.instance.Refresh();
+
+        LocalPlayerData.CurrentZoneName = "zone2";
+        InitManager.instance.ClearStatus();
+        Assert.Equal(string.Empty, LocalPlayerData.CurrentZoneName);
+    }
+}
