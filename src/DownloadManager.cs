@@ -384,9 +384,9 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 				}, delegate (string error) {
 					done = true;
 				});
-			}
-			while (!done) {
-				yield return null;
+				while (!done) {
+					yield return null;
+				}
 			}
 		}
 	}
@@ -432,6 +432,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 		}
 		if (!Directory.Exists (srcDir))
 			return false;
+		Directory.CreateDirectory (destDir);
 		string[] files = Directory.GetFiles (srcDir);
 		for (int i = 0; i < files.Length; ++i) {
 			string f = CheckFileName(files [i]);

@@ -456,6 +456,7 @@ public class UIController : SingletonBehaviour<UIController>
         else
         {
             Debug.Log("no window to return back or sender has not the same uimanager");
+            isShowingWindow = false;
         }
     }
     
@@ -753,6 +754,8 @@ public class UIController : SingletonBehaviour<UIController>
                     DoTransTo(name, sender, pars, before3D, destoryOld, onFinished, clear);
                 }, new string[]{name});
         }
+        else
+            isShowingWindow = false;
     }
     
     #endregion
