@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's assets and downloads (UnityEngine is not available here). AssetBundle and
-// Resources load a blank placeholder chosen by the file's extension; WWW does the real HTTP transfer.
+// Stand-in for the Unity engine's assets and downloads (UnityEngine is not available here). AssetBundle
+// loads a blank placeholder chosen by the file's extension; WWW does the real HTTP transfer.
 // Shader, Material, Texture2D, AudioClip and Font keep the state the scripts set and read back.
 using System;
 using System.Collections.Generic;
@@ -133,18 +133,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Loads Application.dataPath/Resources/path.* as a placeholder, or null.</summary>
-        public static Object Load(string path)
-        {
-            string full = Path.Combine(Application.dataPath, "Resources", path);
-            string dir = Path.GetDirectoryName(full);
-            if (!Directory.Exists(dir))
-                return null;
-            foreach (string file in Directory.GetFiles(dir, Path.GetFileName(full) + ".*"))
-                return AssetBundle.Placeholder(file);
-            return null;
-        }
-
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
     }
 

@@ -100,7 +100,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic;
         public TransparencySortMode transparencySortMode;
     }
 

@@ -108,7 +108,6 @@ namespace UnityEngine
             "UILayer", "BeforeUILayer", "NoShow", "Weapon", "Weapon1" };
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : string.Empty; }
     }
 
     /// <summary>Values kept in memory and written to PlayerPrefs.txt under persistentDataPath by Save.</summary>
@@ -163,7 +162,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
