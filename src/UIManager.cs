@@ -2,9 +2,9 @@
  * Base class of every window's manager. UIController finds it on a window, or adds the code
  * assembly's <name without ui_win_>UIManager, and drives it through the window's life: doactive
  * when the window is made, InitShow to prepare its data (the base reports done at once), ShowUI,
- * doEnable when it becomes the current window, AfterEnable and Show3D once it is in place; dodisable when another window takes
- * over, doHide and doUnhide around being hidden behind another window (UIController itself
- * switches the GameObject off and on), deactive before it is recycled. The flags say how
+ * doEnable when it becomes the current window, AfterEnable and Show3D once it is in place;
+ * dodisable when another window takes over, doHide and doUnhide around being hidden behind another
+ * window (UIController itself switches the GameObject off and on), deactive before it is recycled. The flags say how
  * UIController shows it, and input events reach only the current window's manager. Everything a
  * window does beyond that belongs to the subclasses, which override these virtual members.
  */
