@@ -48,6 +48,8 @@ public class ObjectCache : SingletonBehaviour<ObjectCache>
     public UnityEngine.Object SharedObject(string name)
     {
         UnityEngine.Object asset;
+        if (name == null)
+            return null;
         if (shared.TryGetValue(name, out asset))
             return asset;
         foreach (var set in groups.Values)

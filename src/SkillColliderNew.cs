@@ -56,7 +56,7 @@ public class SkillColliderNew : ISkillCollider
         frameTest.Clear();
         float startTime = Time.time;
         // Each run takes a new id; a later StartTest or Halt changes runningId, so an older loop
-        // exits at its next check instead of fighting the new one.
+        // exits at its next check and leaves the new one alone.
         int id = ++runningId;
         while (this != null && _skill != null && _skill.IsOwnerAlive() && runningId == id)
         {
@@ -80,7 +80,8 @@ public class SkillColliderNew : ISkillCollider
             }
             yield return null;
         }
-        Halt();
+        if (runningId == id)
+            Halt();
     }
 
     public override void StartTest()

@@ -40,6 +40,7 @@ public class UI3DFX : MonoBehaviour {
 
     void Awake() {
         index ++;
+        groupName = groupNamePre + index.ToString();
         init();
     }
 
@@ -48,7 +49,6 @@ public class UI3DFX : MonoBehaviour {
             return;
         }
 
-        groupName = groupNamePre + index.ToString();
         // Reset so that DoPlay waits for the caching callback of the newly requested asset.
         isInitialized = false;
         ObjectCache.instance.CacheAssets(false, groupName, null, () => {

@@ -40,6 +40,20 @@ public class EffectsTests
         {
             am.PlayUI("sound_click");
             Assert.Equal("sound_click", s[2].oneShots.Last().clip.name);
+            int ui = s[2].oneShots.Count;
+            System.IO.TextWriter stderr = System.Console.Error;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetError(log);
+            try
+            {
+                am.PlayUI(ResTableFullNameWrapper.GetResFullNameFromStateTbl("hero1", "no_such_state", ResType.Sound));
+            }
+            finally
+            {
+                System.Console.SetError(stderr);
+            }
+            Assert.Contains("no sound with name", log.ToString());
+            Assert.Equal(ui, s[2].oneShots.Count);
             am.PlaySound(AudioManager.playerChannel, "sound_hero1_atk1");
             Assert.Equal("sound_hero1_atk1", s[3].oneShots.Last().clip.name);
             int n = s[4].oneShots.Count;
@@ -221,6 +235,19 @@ public class EffectsTests
             Game.Run(() => done == 2);
             Game.Frames(1);
             Assert.Equal(0, host.transform.childCount);
+
+            // The first instance switches its effect after a second one woke, then the second goes away.
+            string file = System.IO.Path.Combine(PathManager.instance.DownloadPath, "Bundles/fx_switched.prefab");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, "");
+            UI3DFX later = new GameObject("later").AddComponent<UI3DFX>();
+            later.Play(Fx);
+            ui.Play("fx_switched", () => done++);
+            Object.DestroyImmediate(later.gameObject);
+            System.IO.File.Delete(file);
+            Game.Run(() => host.transform.childCount == 1);
+            Assert.Equal("fx_switched", host.transform.GetChild(0).name);
+            Assert.True(ui.IsPlaying);
         }
         finally
         {
@@ -291,6 +318,15 @@ public class EffectsTests
             Game.Run(() => Time.time - t > 1.7f);
             Assert.Equal(new[] { 2, 2, 2 }, new[] { skill.rounds, skill.multiRounds, skill.sounds });
 
+            t = Time.time;
+            box.StartTest();
+            Game.Run(() => Time.time - t > 0.6f); // past the first window: a restart shows on its own first window
+            t = Time.time;
+            box.StartTest();
+            Game.Run(() => go.activeSelf);
+            Assert.InRange(Time.time - t, 0.1f, 0.5f);
+            box.Halt();
+
             skill.red = false;
             t = Time.time;
             box.StartTest();
@@ -299,7 +335,7 @@ public class EffectsTests
             skill.alive = false;
             Game.Run(() => Time.time - t > 1.2f);
             Assert.False(go.activeSelf);
-            Assert.Equal(3, skill.rounds);
+            Assert.Equal(5, skill.rounds);
         }
         finally
         {

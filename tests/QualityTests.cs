@@ -135,6 +135,8 @@ public class QualityTests
             Assert.IsType<Texture2D>(tex);
             LightmapWrapper.Bind(scene, LightmapTime.Day);
             Assert.Same(tex, LightmapSettings.lightmaps.Single().lightmapFar);
+            LightmapWrapper.Bind(scene, LightmapTime.None);
+            Assert.Null(LightmapSettings.lightmaps.Single().lightmapFar);
             scene.name = "scene_city_lm2";
             LightmapWrapper.Bind(scene, LightmapTime.Day);
             Assert.Equal(2, LightmapSettings.lightmaps.Length);

@@ -110,11 +110,16 @@ namespace UnityEngine
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
     }
 
-    /// <summary>Values kept in memory and written to PlayerPrefs.txt under persistentDataPath by Save.</summary>
+    /// <summary>Values kept in memory and written to PlayerPrefs.txt under persistentDataPath by Save and when the process exits.</summary>
     public static class PlayerPrefs
     {
         static Dictionary<string, object> values;
         static string loadedFrom;
+
+        static PlayerPrefs()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (values != null) Save(); };
+        }
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
