@@ -1,7 +1,7 @@
 /*
  * The host's part: what the Unity player and the game's scenes provide. It registers the Logo and Game
  * scenes with the objects and inspector values the scripts expect, hands in the code assembly that holds
- * the main window's manager, and runs frames until the main window is shown.
+ * the windows' managers, and runs frames until the main window is shown.
  */
 using System;
 using System.IO;

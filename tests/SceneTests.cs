@@ -3,34 +3,35 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The start window's manager, as the code assembly would hand it in.</summary>
-public class TestStartUIManager : UIManager { }
-
 [Collection("game")]
 public class SceneTests
 {
     [Fact]
     public void SessionExpiryClearsStatusRereadsServerAndGoesBackToStart()
     {
-        bool cached = false;
-        ObjectCache.instance.CacheAssets(false, "UIWindow", null, () => cached = true, "ui_win_start");
-        Game.Run(() => cached);
-        GameObject start = (GameObject)ObjectCache.instance.SharedObject("ui_win_start");
-        if (start.GetComponent<TestStartUIManager>() == null)
-            start.AddComponent<TestStartUIManager>();
+        GameServer.Server restarted = Game.StartServer(null); // knows no session
         string url = HttpBehaviour.instance.serverURL;
-        HttpBehaviour.instance.serverURL = "http://localhost:1/stale/";
         LocalPlayerData.CurrentZoneName = "zone1";
-
-        MsgCenterT<int>.instance.Broadcast(SysMsgDef.Notify_SessionExpired, null);
-        Game.Run(() => UIController.instance.uiManager is TestStartUIManager && !UIController.instance.IsShowingWindow);
+        try
+        {
+            HttpBehaviour.instance.serverURL = "http://localhost:" + restarted.Port + "/game/";
+            HttpBehaviour.instance.Request<CheckDownloadBackReq, CheckDownloadBackResp>("update/checkDownloadBack",
+                new CheckDownloadBackReq(), (e, r) => { });
+            Game.Run(() => UIController.instance.uiManager.name == "ui_win_start" && !UIController.instance.IsShowingWindow);
+        }
+        finally
+        {
+            restarted.Stop();
+        }
+        Assert.Equal("startUIManager", UIController.instance.uiManager.GetType().Name);
+        Assert.False(SysDelegate.isLoadShow());
         Assert.Equal(string.Empty, LocalPlayerData.CurrentZoneName);
         Assert.Equal(url, HttpBehaviour.instance.serverURL);
-        Assert.Equal("ui_win_start", UIController.instance.uiManager.name);
 
         bool back = false;
         UIController.instance.ResetMain(Host.MainWindow, false, () => back = true);
         Game.Run(() => back);
+        Assert.Equal(Host.MainWindow, UIController.instance.uiManager.name);
     }
 
     [Fact]
