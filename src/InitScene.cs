@@ -1,12 +1,14 @@
 /*
  * The start, which InitManager finds through CodeHelper and calls by reflection. Init adds the managers
- * the scripts use as singletons, assigns the SysDelegate hooks they call, connects to the server and
- * runs the update check, which ends in InitManager.afterUpdate. afterUpdate loads the sounds and shows
+ * the scripts use as singletons, assigns the SysDelegate and CoreDelegate hooks they call, connects to
+ * the server and runs the update check, which ends in InitManager.afterUpdate. afterUpdate loads the sounds and shows
  * InitManager.mainWindow through UIController; ClearStatus clears what the shell keeps per session.
  * The dialogs' windows belong to the code assembly: until it brings them, a dialog is logged and
  * answered with its confirm button.
  */
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class InitScene
@@ -42,6 +44,7 @@ public class InitScene
 		SysDelegate.showAlertView = (title, content, cancelTitle, onCancel, sureTitle, onSure, is3DFX) => Answer(title, content, sureTitle, onSure);
 		SysDelegate.showBuyCountAlertView = (title, content, cost, cancelTitle, onCancel, sureTitle, onSure, is3DFX, icon) => Answer(title, content, sureTitle, onSure);
 		SysDelegate.showWarning = (title, content, sureTitle, onSure, is3DFX) => Answer(title, content, sureTitle, onSure);
+		CoreDelegate.playSceneSoldierAni = PlaySceneSoldierAni;
 
 		HttpBehaviour.instance.serverURL = (string)ResourceManager.instance.LoadConfig()["LoginURL"];
 		HttpBehaviour.instance.ConnectServer((error, config) => {
@@ -66,6 +69,30 @@ public class InitScene
 		Debug.Log("dialog: " + title + ": " + content + " [" + sureTitle + "]");
 		if (onSure != null)
 			onSure();
+	}
+
+	// Every Animation under the object whose name begins with a record's modName idles in a loop and,
+	// after a random idle time in the record's range, plays its win clip once, again and again.
+	static void PlaySceneSoldierAni(GameObject go, List<SceneSoldierAniRec> ssList)
+	{
+		MonoBehaviour owner = go.GetComponent<SceneSoldierAni>();
+		foreach (SceneSoldierAniRec rec in ssList)
+			foreach (Animation ani in go.GetComponentsInChildren<Animation>(true))
+				if (ani.gameObject.name.StartsWith(rec.modName))
+					owner.StartCoroutine(IdleAndWin(ani, rec));
+	}
+
+	static IEnumerator IdleAndWin(Animation ani, SceneSoldierAniRec rec)
+	{
+		ani[rec.idleAniName].wrapMode = WrapMode.Loop;
+		ani[rec.winAniName].wrapMode = WrapMode.Once;
+		while (ani != null)
+		{
+			ani.Play(rec.idleAniName);
+			yield return new WaitForSeconds(UnityEngine.Random.Range(rec.minIdleSec, rec.maxIdleSec));
+			ani.Play(rec.winAniName);
+			yield return new WaitForSeconds(ani[rec.winAniName].length);
+		}
 	}
 
 	void afterUpdate(GameObject root, bool updated, bool updateCode)

@@ -68,22 +68,36 @@ public class SceneTests
         Screen.height = height;
         ScaleManager.instance.Init();
 
-        GameObject who = null;
-        List<SceneSoldierAniRec> played = null;
-        CoreDelegate.playSceneSoldierAni = (go, list) => { who = go; played = list; };
-        SceneSoldierAni soldiers = new GameObject("soldiers").AddComponent<SceneSoldierAni>();
-        soldiers.ssList = new List<SceneSoldierAniRec> { new SceneSoldierAniRec() };
-        Animation animation = new GameObject("ani").AddComponent<Animation>();
-        animation.AddClip(new AnimationClip(), "idle");
-        animation.AddClip(new AnimationClip(), "win");
-        animation.gameObject.AddComponent<AniSpeed>();
+        GameObject soldiers = new GameObject("soldiers");
+        Animation hero = Animated(soldiers, "hero1_body", "idle", "win");
+        Animation guard = Animated(soldiers, "guard_a", "stand", "cheer");
+        Animation other = Animated(soldiers, "npc", "idle", "win");
+        hero.gameObject.AddComponent<AniSpeed>();
+        soldiers.AddComponent<SceneSoldierAni>().ssList = new List<SceneSoldierAniRec> {
+            new SceneSoldierAniRec { modName = "hero1", idleAniName = "idle", winAniName = "win", minIdleSec = 0.2f, maxIdleSec = 0.3f },
+            new SceneSoldierAniRec { modName = "guard", idleAniName = "stand", winAniName = "cheer", minIdleSec = 0.5f, maxIdleSec = 0.6f } };
         Game.Frames(1);
-        Assert.Same(soldiers.gameObject, who);
-        Assert.Same(soldiers.ssList, played);
-        Assert.Equal(0.5f, animation["idle"].speed);
-        Assert.Equal(0.5f, animation["win"].speed);
-        Object.Destroy(soldiers.gameObject);
-        Object.Destroy(animation.gameObject);
+        float t = Time.time;
+        Assert.Equal(0.5f, hero["idle"].speed);
+        Assert.Equal(0.5f, hero["win"].speed);
+        Assert.True(hero.IsPlaying("idle") && guard.IsPlaying("stand"));
+        Assert.Equal(WrapMode.Loop, hero["idle"].wrapMode);
+        Game.Run(() => hero.IsPlaying("win"));
+        Assert.InRange(Time.time - t, 0.2f, 0.4f);
+        Game.Run(() => guard.IsPlaying("cheer"));
+        Assert.InRange(Time.time - t, 0.5f, 0.7f);
+        Game.Run(() => hero.IsPlaying("idle") && guard.IsPlaying("stand"));
+        Assert.False(other.IsPlaying("idle") || other.IsPlaying("win"));
+        Object.Destroy(soldiers);
+    }
+
+    static Animation Animated(GameObject parent, string name, string idle, string win)
+    {
+        Animation animation = new GameObject(name).AddComponent<Animation>();
+        animation.transform.parent = parent.transform;
+        animation.AddClip(new AnimationClip { length = 0.1f }, idle);
+        animation.AddClip(new AnimationClip { length = 0.1f }, win);
+        return animation;
     }
 
     [Fact]

@@ -20,7 +20,10 @@ namespace UnityEngine
     public class Texture : Object { }
     public class Texture2D : Texture { }
     public class AudioClip : Object { }
-    public class AnimationClip : Object { }
+    public class AnimationClip : Object
+    {
+        public float length; // seconds
+    }
 
     public class Material : Object
     {

@@ -117,16 +117,32 @@ namespace UnityEngine
         public bool useGravity = true;
     }
 
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
+
     public class AnimationState
     {
         public string name;
         public AnimationClip clip;
         public float speed = 1f;
+        public WrapMode wrapMode;
+        public float length { get { return clip.length; } }
     }
 
+    /// <summary>Keeps its clips and which one plays.</summary>
     public class Animation : Behaviour, IEnumerable
     {
         readonly List<AnimationState> states = new List<AnimationState>();
+        string playing;
+
+        public bool Play(string animation)
+        {
+            if (this[animation] == null)
+                return false;
+            playing = animation;
+            return true;
+        }
+
+        public bool IsPlaying(string name) { return playing == name; }
 
         public void AddClip(AnimationClip clip, string newName)
         {

@@ -122,5 +122,6 @@ namespace UnityEngine
         static readonly System.Random rnd = new System.Random();
         // Unity's value covers 0 to 1 with both ends included.
         public static float value { get { return (float)(rnd.Next(0, (1 << 24) + 1) / (double)(1 << 24)); } }
+        public static float Range(float min, float max) { return min + (max - min) * value; }
     }
 }
