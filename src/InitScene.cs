@@ -1,8 +1,9 @@
 /*
  * The start, which InitManager finds through CodeHelper and calls by reflection. Init adds the managers
  * the scripts use as singletons, assigns the SysDelegate and CoreDelegate hooks they call, connects to
- * the server and runs the update check, which ends in InitManager.afterUpdate. afterUpdate loads the sounds and shows
- * InitManager.mainWindow through UIController; ClearStatus clears what the shell keeps per session.
+ * the server and runs the update check, which ends in InitManager.afterUpdate. afterUpdate loads the
+ * sounds and shows InitManager.mainWindow through UIController; ClearStatus clears what the shell keeps
+ * per session.
  * The dialogs' windows belong to the code assembly: until it brings them, a dialog is logged and
  * answered with its confirm button.
  */
@@ -76,8 +77,9 @@ public class InitScene
 	static void PlaySceneSoldierAni(GameObject go, List<SceneSoldierAniRec> ssList)
 	{
 		MonoBehaviour owner = go.GetComponent<SceneSoldierAni>();
+		Animation[] animations = go.GetComponentsInChildren<Animation>(true);
 		foreach (SceneSoldierAniRec rec in ssList)
-			foreach (Animation ani in go.GetComponentsInChildren<Animation>(true))
+			foreach (Animation ani in animations)
 				if (ani.gameObject.name.StartsWith(rec.modName))
 					owner.StartCoroutine(IdleAndWin(ani, rec));
 	}
