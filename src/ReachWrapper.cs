@@ -7,9 +7,6 @@ public class ReachWrapper : SingletonBehaviour<ReachWrapper> {
     protected override void Awake() {
         base.Awake();
         DontDestroyOnLoad(gameObject);
-    }
-
-    void Start() {
         reachHelper = new AndroidJavaClass("com.DrasaVan.Reachability.ReachHelper");
         reachHelper.CallStatic("Init", "www.baidu.com");
         reachHelper.CallStatic("Broadcast");

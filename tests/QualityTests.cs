@@ -205,7 +205,9 @@ public class QualityTests
     [Fact]
     public void DeviceBridgesAnswerReachabilityRegisterPushAndReadInstalledFiles()
     {
-        ReachWrapper reach = ReachWrapper.instance;
+        GameObject root = ReachWrapper.instance.gameObject;
+        UnityEngine.Object.DestroyImmediate(ReachWrapper.instance);
+        ReachWrapper reach = root.AddComponent<ReachWrapper>(); // read in the frame it is added
         string saved = ReachHelper.Override, account = XqPushHelper.account;
         try
         {
