@@ -159,6 +159,7 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
         }
         AbstractWWWAdapter www = null;
         int requestID = GenRequestID();
+        nowID++;
         if (showLoading)
         {
             MsgCenterT<int>.instance.Broadcast(EventId.MSG_BEGIN_LOADING, requestID);
@@ -220,9 +221,12 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
         string httpError = null;
         if (www == null)
         {
-            nowID++;
             httpError = LoadingHint.GetMessage(ex);
             success();
+            if (onResponse != null)
+            {
+                onResponse(httpError, default(ResponseT));
+            }
             yield break;
         }
 
@@ -230,13 +234,17 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
         {
             yield return StartCoroutine(www.Run(TIME_OUT_SEC, timeoutAct, progress));
 
-            nowID++;
             httpError = LoadingHint.GetMessage(www);
             success();
             if (httpError != null)
             {
                 Debug.Log("http err " + httpError);
                 this.respDict[requestID] = new HttpResponse(httpError, default(ResponseT));
+                // a time-out of a request that Retry repeats is answered by the retry dialog
+                if (onResponse != null && !(www.isTimeout && retry))
+                {
+                    onResponse(httpError, default(ResponseT));
+                }
             }
             else
             {
@@ -333,9 +341,9 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
                 }
             }
             
-            if (!String.IsNullOrEmpty(httpErr))
+            if (!String.IsNullOrEmpty(httpErr) || !this.isServerConnect)
             {
-                onResponse(httpErr, default(ConnectServer));
+                onResponse(httpErr ?? ExceptionConst.CLIENT_LOGIN_ERR.ToString(), default(ConnectServer));
             }
             else
             {

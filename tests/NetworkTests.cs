@@ -105,6 +105,20 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void ConcurrentRequestsHaveTheirOwnIdsAndFailuresAreAnswered()
+    {
+        var answers = new List<string>();
+        OnServerResponse<CheckDownloadBackResp> add = (e, r) => answers.Add(e ?? "ok " + r.update);
+        HttpBehaviour.instance.Request("update/checkDownloadBack", new CheckDownloadBackReq(), add);
+        HttpBehaviour.instance.Request("update/none", new CheckDownloadBackReq(), add);
+        Assert.NotEqual(events[0], events[1]);
+        HttpBehaviour.instance.Request("update/checkDownloadBack", new object(), add);
+        Assert.Single(answers);
+        Game.Run(() => answers.Count == 3, 5f);
+        Assert.Equal(new[] { "922", "ok True" }, answers.Skip(1).OrderBy(a => a));
+    }
+
+    [Fact]
     public void SilentServerTimesOutWithMessage900()
     {
         TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
@@ -113,12 +127,16 @@ public class NetworkTests : IDisposable
         {
             HttpBehaviour.instance.serverURL = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/game/";
             bool answered = false;
+            string unrepeated = null;
             HttpBehaviour.instance.Request<CheckDownloadBackReq, CheckDownloadBackResp>("update/checkDownloadBack",
                 new CheckDownloadBackReq(), (e, r) => answered = true);
-            Game.Run(() => events.Count == 3, 15f);
+            HttpBehaviour.instance.Request<CheckDownloadBackReq, CheckDownloadBackResp>("update/checkDownloadBack",
+                new CheckDownloadBackReq(), (e, r) => unrepeated = e, true, true, false, false);
+            Game.Run(() => unrepeated != null, 15f);
             Assert.Equal(EventId.MSG_HAVE_LOADED + events[0].Substring(3), events[1]);
             Assert.Equal(EventId.MSG_TIME_OUT + " 900", events[2]);
             Assert.False(answered);
+            Assert.Equal("900", unrepeated);
         }
         finally
         {
