@@ -116,6 +116,7 @@ public class FXManager : SingletonBehaviour<FXManager>
             Transform sameFx = parent.Find(fx.name);
             if (sameFx != null)
             {
+                LocalUtils.Utils.Free(fx);
                 yield break;
             }
             LocalUtils.Utils.MakeRelation(fx.transform, parent, true);
@@ -141,6 +142,7 @@ public class FXManager : SingletonBehaviour<FXManager>
             }
             yield return null;
         }
+        cache.Remove(fx);
         if (fx != null)
         {
             if (onFinish != null)
@@ -184,6 +186,7 @@ public class FXManager : SingletonBehaviour<FXManager>
             }
             yield return null;
         }
+        cache.Remove(fx);
         if (fx != null)
         {
             if (onFinish != null)
@@ -250,7 +253,8 @@ public class FXManager : SingletonBehaviour<FXManager>
             return null;
         }
         this.StartCoroutine(this.DoPlayNoPreempt(fx, Vector3.zero, Quaternion.identity, parent, null, userHalt, onFinish));
-        return fx;
+        // Not started when parent already had one of that name: the caller gets that one.
+        return fx.activeSelf ? fx : parent.Find(fx.name).gameObject;
     }
 
     public GameObject PlayLocal(string fxFullName, Transform parent, Vector3 localPos, Quaternion localRotation, System.Action<GameObject, List<ParticleSystem>> onStart, System.Func<bool> userHalt, System.Action onFinish, bool needPs = false)

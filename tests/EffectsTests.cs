@@ -169,12 +169,10 @@ public class EffectsTests
             fx = fm.PlayLocal(Fx, parent.transform, () => halt, () => done = true);
             Assert.Same(parent.transform, fx.transform.parent);
             Assert.Equal(new Vector3(5, 0, 0), fx.transform.position);
-            GameObject second = fm.PlayLocalNoPreempt(Fx, parent.transform, null, null);
+            Assert.Same(fx, fm.PlayLocalNoPreempt(Fx, parent.transform, null, null));
             Game.Frames(5);
             Assert.False(done);
             Assert.Equal(1, parent.transform.childCount);
-            Assert.False(second.activeSelf);
-            Object.Destroy(second);
             halt = true;
             Game.Run(() => done);
             Game.Frames(1);
@@ -276,10 +274,17 @@ public class EffectsTests
             GameObject fx = FXManager.instance.PlayLocal("fx_spec_1", parent.transform, () => halt, null);
             Assert.Contains(fx, pool);
             Assert.True(fx.activeInHierarchy);
+            Assert.Same(fx, FXManager.instance.PlayLocalNoPreempt("fx_spec_1", parent.transform, null, null));
+            Assert.Single(pooled("fx_spec_1")); // the unstarted copy went back
             halt = true;
             Game.Frames(2);
             Assert.True(fx != null && !fx.activeSelf);
             Assert.Same(cache.transform, fx.transform.parent);
+            // reused elsewhere once ended: HaltAll leaves it alone
+            Assert.Same(fx, cache.CreateObject("fx_spec_1", true));
+            FXManager.instance.HaltAll();
+            Assert.True(fx.activeSelf);
+            LocalUtils.Utils.Free(fx);
         }
         finally
         {
