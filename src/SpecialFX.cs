@@ -51,7 +51,7 @@ public static class SpecialFX
         ObjectCache.instance.WarmupGameObject(sf_name[sf_ctrlShieldHitted], cnt);
         ObjectCache.instance.WarmupGameObject(sf_name[sf_reflectHitted], cnt);
 
-        ObjectCache.instance.WarmupGameObject(sf_name[sf_fullQi], sf_phyShieldHitted);
+        ObjectCache.instance.WarmupGameObject(sf_name[sf_fullQi], cnt);
         ObjectCache.instance.WarmupGameObject(sf_name[sf_deadSoul], cnt);
 
         ObjectCache.instance.WarmupGameObject(sf_name[sf_phyShieldHitted], cnt);
