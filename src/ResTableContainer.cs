@@ -361,7 +361,7 @@ public static class ResTableContainer {
                 return null;
             List<string> ans = new List<string>(col.Count);
             AOTSafe.Foreach(col, pair => {
-                if (pair.Key != key)
+                if (pair.Key != indexColName)
                     ans.Add(pair.Value[rowId]);
             });
             return ans.ToArray();
@@ -377,7 +377,7 @@ public static class ResTableContainer {
             colNameOfRow.Clear();
             foreach (var pair in col)
             {
-                if (pair.Key != key)
+                if (pair.Key != indexColName)
                 {
                     row.Add(pair.Value[rowId]);
                     colNameOfRow.Add(pair.Key);
