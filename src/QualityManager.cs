@@ -241,6 +241,7 @@ public static class QualityManager
 			} else {
 				fps.Clear ();
 				gLevel = defGLevel;
+				ResetBattleGraphicLevel (gLevel);
 				detectState = DetectState.Start;
 			}
 		}
