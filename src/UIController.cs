@@ -83,7 +83,11 @@ public class UIController : SingletonBehaviour<UIController>
     public void ResetMain(string mainWindow, bool before3D = false, System.Action onFinished = null)
     {
         if (uiManager.gameObject.name.Equals(mainWindow))
+        {
+            if (onFinished != null)
+                onFinished();
             return;
+        }
         isShowingWindow = true;
         MainWindow = mainWindow;
         UIManager tempUIManager = uiManager;
@@ -203,6 +207,8 @@ public class UIController : SingletonBehaviour<UIController>
                 {
                     Debug.LogError("no ui manager");
                     Utils.Free(window);
+                    SysDelegate.hideLoading();
+                    isShowingWindow = false;
                 }
         }, new string[]{MainWindow});
     }
@@ -391,6 +397,7 @@ public class UIController : SingletonBehaviour<UIController>
                         {
                             Debug.LogError("no ui manager");
                             Utils.Free(window);
+                            isShowingWindow = false;
                         }
                     }, new string[]{name});
             }
@@ -430,7 +437,7 @@ public class UIController : SingletonBehaviour<UIController>
                 {
                     SysDelegate.showShadow(winRec.before3D, winRec.depthOffset);
                 }
-                SysDelegate.hideLoadCollider();
+                SysDelegate.showLoadCollider();
                 StartCoroutine(DoBackAni(uiManager.gameObject, uiManager.BackWindowAni, delegate(){
                     if(!tempUIManager.ShowShadow && uiManager.ShowShadow)
                     {
@@ -456,7 +463,8 @@ public class UIController : SingletonBehaviour<UIController>
         else
         {
             Debug.Log("no window to return back or sender has not the same uimanager");
-            isShowingWindow = false;
+            if (OnBack != null)
+                OnBack();
         }
     }
     
@@ -521,6 +529,8 @@ public class UIController : SingletonBehaviour<UIController>
             name = sender.name;
         if (name == currentWindow)
         {
+            if (onFinished != null)
+                onFinished();
             return;
         }
         
@@ -628,6 +638,7 @@ public class UIController : SingletonBehaviour<UIController>
                 {
                     Debug.LogError("no ui manager");
                     Utils.Free(window);
+                    isShowingWindow = false;
                 }
             }, new string[]{name});   
     }
@@ -737,6 +748,7 @@ public class UIController : SingletonBehaviour<UIController>
         {
             Debug.LogError("no ui manager");
             Utils.Free(window);
+            isShowingWindow = false;
         }
         
     }
@@ -754,8 +766,8 @@ public class UIController : SingletonBehaviour<UIController>
                     DoTransTo(name, sender, pars, before3D, destoryOld, onFinished, clear);
                 }, new string[]{name});
         }
-        else
-            isShowingWindow = false;
+        else if (onFinished != null)
+            onFinished();
     }
     
     #endregion

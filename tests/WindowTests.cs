@@ -164,22 +164,28 @@ public class WindowTests
             Assert.Equal("", Stack());
             Assert.Equal("main", Kids());
 
-            // Refused: more levels than the stack holds, a sender outside the current window, the current window again.
+            // Refused, yet called back: more levels than the stack holds, a sender outside the current window, the current window again.
             Do(() => UI.ShowWindow(main, "ui_win_ta", new object[0]));
-            UI.ReturnBack(Cur, 2);
+            int calls = 0;
+            UI.ReturnBack(Cur, 2, () => calls++);
             Assert.Equal("ui_win_ta", Cur.name);
             Assert.Equal("main0", Stack());
             Assert.False(UI.IsShowingWindow);
-            UI.ReturnBack(main, 1);
+            UI.ReturnBack(main, 1, () => calls++);
             Assert.Equal("ui_win_ta", Cur.name);
             Assert.False(UI.IsShowingWindow);
-            UI.TransTo(Cur, null, new object[0]);
+            UI.TransTo(Cur, null, new object[0], false, () => calls++);
+            UI.ShowWindow(Cur, null, null, false, () => calls++);
+            UI.ShowWindowWithOthersHide(Cur, null, null, false, () => calls++);
             Assert.False(UI.IsShowingWindow);
+            Assert.Equal(5, calls);
 
             Do(() => UI.ResetMain(Host.MainWindow, true));
             Assert.Equal("", Stack());
             Assert.Equal("main", Kids());
             Assert.Equal(new[] { "ta:disable", "ta:deactive" }, WinTestManager.Log);
+            UI.ResetMain(Host.MainWindow, true, () => calls++);
+            Assert.Equal(6, calls);
         }
         finally
         {
