@@ -27,6 +27,7 @@ public class UI3DFX : MonoBehaviour {
     static int index;
 
     bool isInitialized;
+    bool isWaiting;
     public UI3DFX() {
     }
 
@@ -63,6 +64,11 @@ public class UI3DFX : MonoBehaviour {
 
     void OnDisable() {
         isStop = true;
+        // Going inactive ends a DoPlay still waiting; unless stopped, Update starts it again once active.
+        if (isWaiting && !gameObject.activeInHierarchy) {
+            isWaiting = isPlaying = false;
+            toPlay = isPlayed;
+        }
     }
 
     public bool IsPlaying {
@@ -86,10 +92,12 @@ public class UI3DFX : MonoBehaviour {
     IEnumerator DoPlay(Action onFinished) {
         isStop = false;
         isPlaying = true;
+        isWaiting = true;
         // Polls once per frame until the caching callback has fired and the object is active.
         while (!isInitialized || !gameObject.activeInHierarchy) {
             yield return null;
         }
+        isWaiting = false;
 
         SysDelegate.playLocalFx(fxName, transform, (fx, ps) => {
             Utils.SetLayer(fx, gameObject.layer);

@@ -216,6 +216,9 @@ public class EffectsTests
         {
             int done = 0;
             ui.Play(() => done++);
+            Game.Frames(1); // DoPlay waits for the cache when the object goes inactive
+            host.SetActive(false);
+            host.SetActive(true);
             Game.Run(() => host.transform.childCount == 1);
             GameObject fx = host.transform.GetChild(0).gameObject;
             Assert.Equal(5, fx.layer);
