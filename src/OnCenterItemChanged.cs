@@ -107,9 +107,11 @@ public class OnCenterItemChanged : MonoBehaviour
         if (centerChildScript.centeredObject == mCenterItem)
         {
             if (mCenterItem != null)
+            {
                 DoEnterCenter(mCenterItem);
-            grid.Reposition(mCenterItem);
-            centerChildScript.CenterOn(mCenterItem.transform);
+                grid.Reposition(mCenterItem);
+                centerChildScript.CenterOn(mCenterItem.transform);
+            }
         }
     }
 
@@ -138,9 +140,11 @@ public class OnCenterItemChanged : MonoBehaviour
             mCenterItem = centerChildScript.centeredObject;
 
             if (mCenterItem != null)
+            {
                 DoEnterCenter(mCenterItem);
-            grid.Reposition(mCenterItem);
-            centerChildScript.CenterOn(mCenterItem.transform);
+                grid.Reposition(mCenterItem);
+                centerChildScript.CenterOn(mCenterItem.transform);
+            }
         }
     }
 

@@ -185,6 +185,17 @@ public class WidgetTests
             gridGo.SendMessage("OnDragStart");
             gridGo.SendMessage("OnDragFinished");
             Assert.Equal(new[] { "enter I0", "start I0", "end", "leave I0", "enter I1", "leave I1", "enter I3", "click I3", "start I3", "end", "enter I3" }, log);
+
+            // The list emptied and its centring cleared: leave, then a drag ending on nothing.
+            foreach (GameObject g in items)
+                g.SetActive(false);
+            center.centeredObject = null;
+            PlayerLoop.lastException = null;
+            Game.Frames(1);
+            Assert.Null(PlayerLoop.lastException);
+            gridGo.SendMessage("OnDragFinished");
+            Assert.Null(PlayerLoop.lastException);
+            Assert.Equal(new[] { "leave I3", "end" }, log.Skip(11));
         }
         finally
         {
