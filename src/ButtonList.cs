@@ -719,6 +719,7 @@ public class ButtonList : MonoBehaviour
                     candiStatus[ith] = true;
                     allLists[selfName][ith] = true;
                 }
+                SetShadow((float)buttons.Count / candiButtons.Length);
                 float start = Time.realtimeSinceStartup;
                 float dt = 0;
                 while (dt < fadeInSec)

@@ -115,6 +115,7 @@ public class WidgetTests
             list.ForeachEnable(n => true, () => done = true);
             Game.Run(() => done);
             Assert.Equal("A@43,50:1 B@43,164:1 C@43,392:1 D@43,278:1", Shown(list));
+            Assert.Equal(Vector3.one, list.shadow.localScale);
 
             // Another user starts from the inspector's status.
             Free(list);
