@@ -115,6 +115,7 @@ public class WidgetTests
             list.ForeachEnable(n => true, () => done = true);
             Game.Run(() => done);
             Assert.Equal("A@43,50:1 B@43,164:1 C@43,392:1 D@43,278:1", Shown(list));
+            Assert.Equal(Vector3.one, list.shadow.localScale);
 
             // Another user starts from the inspector's status.
             Free(list);
@@ -185,6 +186,17 @@ public class WidgetTests
             gridGo.SendMessage("OnDragStart");
             gridGo.SendMessage("OnDragFinished");
             Assert.Equal(new[] { "enter I0", "start I0", "end", "leave I0", "enter I1", "leave I1", "enter I3", "click I3", "start I3", "end", "enter I3" }, log);
+
+            // The list emptied and its centring cleared: leave, then a drag ending on nothing.
+            foreach (GameObject g in items)
+                g.SetActive(false);
+            center.centeredObject = null;
+            PlayerLoop.lastException = null;
+            Game.Frames(1);
+            Assert.Null(PlayerLoop.lastException);
+            gridGo.SendMessage("OnDragFinished");
+            Assert.Null(PlayerLoop.lastException);
+            Assert.Equal(new[] { "leave I3", "end" }, log.Skip(11));
         }
         finally
         {
