@@ -42,7 +42,7 @@ internal class AudioChannel
     
     public void PlaySound(string soundFullName, float volume = 1)
     {
-        AudioClip clip = SingletonBehaviour<ObjectCache>.instance.SharedObject(soundFullName) as AudioClip;
+        AudioClip clip = ObjectCache.instance.SharedObject(soundFullName) as AudioClip;
         if (clip == null)
         {
             Debug.LogError(string.Format("no sound with name {0}", soundFullName));
@@ -68,7 +68,7 @@ internal class AudioChannel
 
     public void PlaySoundDelay(string soundFullName,float delaySec ,float volume = 1)
     {
-        AudioClip clip = SingletonBehaviour<ObjectCache>.instance.SharedObject(soundFullName) as AudioClip;
+        AudioClip clip = ObjectCache.instance.SharedObject(soundFullName) as AudioClip;
         if (clip == null)
         {
             Debug.LogError(string.Format("no sound with name {0}", soundFullName));
@@ -133,7 +133,7 @@ internal class AudioChannel
         {
             return;
         }
-        AudioClip clip = SingletonBehaviour<ObjectCache>.instance.SharedObject(soundFullName) as AudioClip;
+        AudioClip clip = ObjectCache.instance.SharedObject(soundFullName) as AudioClip;
         if (clip == null)
         {
             Debug.LogError(string.Format("no sound with name {0}", soundFullName));

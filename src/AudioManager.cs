@@ -80,7 +80,7 @@ public class AudioManager : SingletonBehaviour<AudioManager>
 	{
 		var table = ResTableContainer.GetTable("sound");
 		var paths = table.GetCol("sound");
-		SingletonBehaviour<ObjectCache>.instance.CacheAssets(true, "music", null, onFinished, paths);
+		ObjectCache.instance.CacheAssets(true, "music", null, onFinished, paths);
     }
 
     public void PlaySound(int channelId, string soundFullName)

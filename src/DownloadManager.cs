@@ -216,7 +216,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 
 	void CheckDirectory(string path)
 	{
-		string rootDir = SingletonScriptable<PathManager>.instance.root;
+		string rootDir = PathManager.instance.root;
 		string file = path.Substring (rootDir.Length + 1);
 		file = file.Trim (new char[]{'/'});
 		string[] splitDirs = file.Split (new char[]{'/'});
@@ -261,7 +261,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 	{
 		bool hasCode = false;
 		CheckDirectory (path);
-		using (FileStream fs = new FileStream(path + "/" + SingletonScriptable<PathManager>.instance.resourcePackageLock, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite)) {
+		using (FileStream fs = new FileStream(path + "/" + PathManager.instance.resourcePackageLock, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite)) {
 			MemoryStream ms = new MemoryStream (resource);
 			ICSharpCode.SharpZipLib.Zip.ZipFile zipInstance = new ICSharpCode.SharpZipLib.Zip.ZipFile (ms) { Password = "ZIP_PASSWORD_PLACEHOLDER" };
 			bool first = true;
@@ -295,7 +295,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 						if (zipEnt.Name.EndsWith ("svn")) {
 							Debug.Log ("");
 						}
-						if (zipEnt.Name.EndsWith (SingletonScriptable<PathManager>.instance.codeFile))
+						if (zipEnt.Name.EndsWith (PathManager.instance.codeFile))
 							hasCode = true;
 
 						FileStream fsw = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.Read);
@@ -343,7 +343,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 		while (InBattle)
 			yield return null;
 
-		StartCoroutine(SaveDownloadStream(resource, SingletonScriptable<PathManager>.instance.DownloadBackPath, null, (bool hasCode) => {
+		StartCoroutine(SaveDownloadStream(resource, PathManager.instance.DownloadBackPath, null, (bool hasCode) => {
 			if (onFinished != null)
 				onFinished();
 		}
@@ -359,17 +359,17 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 			if (canDownloadBackFile() && !InBattle) {
 				CheckDownloadBackReq req = new CheckDownloadBackReq ();
 
-				req.majorVersion = SingletonScriptable<LocalVerison>.instance.BackMainVersion;
-				req.subVersion = SingletonScriptable<LocalVerison>.instance.BackSubVersion;
-				req.macroVersion = SingletonScriptable<LocalVerison>.instance.BackMacroVersion;
+				req.majorVersion = LocalVerison.instance.BackMainVersion;
+				req.subVersion = LocalVerison.instance.BackSubVersion;
+				req.macroVersion = LocalVerison.instance.BackMacroVersion;
 				CheckDownloadBack (req, (CheckDownloadBackResp resp) => {
 					if (resp.update && canDownloadBackFile() && !InBattle && !string.IsNullOrEmpty (resp.url)) {
 						
 						DownLoadFile (resp.url, delegate(byte[] respFile) {
 							StartCoroutine (saveDownloadBackFile (respFile, delegate {
-								SingletonScriptable<LocalVerison>.instance.BackMainVersion = resp.majorVersion;
-								SingletonScriptable<LocalVerison>.instance.BackSubVersion = resp.subVersion;
-								SingletonScriptable<LocalVerison>.instance.BackMacroVersion = resp.macroVersion;
+								LocalVerison.instance.BackMainVersion = resp.majorVersion;
+								LocalVerison.instance.BackSubVersion = resp.subVersion;
+								LocalVerison.instance.BackMacroVersion = resp.macroVersion;
 								finished = true;
 										done = true;
 									}));
@@ -417,7 +417,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 	{
 		bool hasCode = false;
 		// 先把异步下载的一些信息放到正常的目录下来
-		PathManager pathMgr = SingletonScriptable<PathManager>.instance;
+		PathManager pathMgr = PathManager.instance;
 		string dlPath = pathMgr.DownloadPath;
 		string backPath = pathMgr.DownloadBackPath;
 
@@ -436,7 +436,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 		string[] files = Directory.GetFiles (srcDir);
 		for (int i = 0; i < files.Length; ++i) {
 			string f = CheckFileName(files [i]);
-			if (f.EndsWith(SingletonScriptable<PathManager>.instance.codeFile))
+			if (f.EndsWith(PathManager.instance.codeFile))
 				hasCode = true;
 			File.Copy (files [i], destDir + "/" + f, true);
 		}
@@ -457,24 +457,24 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 
 	public void DeleteBackFile()
 	{
-		DeleteFiles (SingletonScriptable<PathManager>.instance.DownloadBackPath);
+		DeleteFiles (PathManager.instance.DownloadBackPath);
 	}
 
 	public void DeleteDownloadFile()
 	{
-		DeleteFiles (SingletonScriptable<PathManager>.instance.DownloadPath);
+		DeleteFiles (PathManager.instance.DownloadPath);
 	}
 
 	CheckDownloadReq CreateCheckDownloadReq()
 	{
 		CheckDownloadReq req = new CheckDownloadReq ();
-		req.majorVersion = SingletonScriptable<LocalVerison>.instance.LocalMainVersion;
-		req.subVersion = SingletonScriptable<LocalVerison>.instance.LocalSubVersion;
-		req.macroVersion = SingletonScriptable<LocalVerison>.instance.LocalMacroVersion;
+		req.majorVersion = LocalVerison.instance.LocalMainVersion;
+		req.subVersion = LocalVerison.instance.LocalSubVersion;
+		req.macroVersion = LocalVerison.instance.LocalMacroVersion;
 
-		req.backMajorVersion = SingletonScriptable<LocalVerison>.instance.BackMainVersion;
-		req.backSubVersion = SingletonScriptable<LocalVerison>.instance.BackSubVersion;
-		req.backMacroVersion = SingletonScriptable<LocalVerison>.instance.BackMacroVersion;
+		req.backMajorVersion = LocalVerison.instance.BackMainVersion;
+		req.backSubVersion = LocalVerison.instance.BackSubVersion;
+		req.backMacroVersion = LocalVerison.instance.BackMacroVersion;
 		return req;
 	}
 
@@ -493,7 +493,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 			isdowning = true;
 			var file = files [i];
 			DownLoadFile (file.url, delegate(byte[] downloadResp) {
-					StartCoroutine(SaveDownloadStream(downloadResp, SingletonScriptable<PathManager>.instance.DownloadPath, null, delegate(bool hasCode) {
+					StartCoroutine(SaveDownloadStream(downloadResp, PathManager.instance.DownloadPath, null, delegate(bool hasCode) {
 						string hasDownloadResource = LocalPrefs.GetString("DownloadResource");
 						if (hasDownloadResource == null)
 						{
@@ -589,7 +589,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 							downloadResourceFiles(resp.files, resp.fileSize, showDownloadState, delegate {
 								LocalPrefs.SetBool("hasDownloadResource", true);
 								LocalPrefs.SaveToDisk();
-								SingletonBehaviour<ResourceManager>.instance.Refresh();
+								ResourceManager.instance.Refresh();
 								if (updateDone != null)
 									updateDone();
 							}, updateError);
@@ -609,14 +609,14 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 		Action<bool, bool> updateDone, Action<string> updateError, bool codeUpdated)
 	{
 		DownLoadFile (resp.url, delegate(byte[] downloadResp) {
-			StartCoroutine(SaveDownloadStream(downloadResp, SingletonScriptable<PathManager>.instance.DownloadPath, showDownloadState, delegate(bool hasCode) {
-				SingletonScriptable<LocalVerison>.instance.LocalMainVersion = resp.mainVersion;
-				SingletonScriptable<LocalVerison>.instance.LocalSubVersion = resp.subVersion;
-				SingletonScriptable<LocalVerison>.instance.LocalMacroVersion = resp.macroVersion;
+			StartCoroutine(SaveDownloadStream(downloadResp, PathManager.instance.DownloadPath, showDownloadState, delegate(bool hasCode) {
+				LocalVerison.instance.LocalMainVersion = resp.mainVersion;
+				LocalVerison.instance.LocalSubVersion = resp.subVersion;
+				LocalVerison.instance.LocalMacroVersion = resp.macroVersion;
 
-				SingletonScriptable<LocalVerison>.instance.BackMainVersion = resp.mainVersion;
-				SingletonScriptable<LocalVerison>.instance.BackSubVersion = resp.subVersion;
-				SingletonScriptable<LocalVerison>.instance.BackMacroVersion = resp.macroVersion;
+				LocalVerison.instance.BackMainVersion = resp.mainVersion;
+				LocalVerison.instance.BackSubVersion = resp.subVersion;
+				LocalVerison.instance.BackMacroVersion = resp.macroVersion;
 				LocalPrefs.SaveToDisk();
 				
 				updateDone(true, codeUpdated ? true : hasCode);
@@ -643,9 +643,9 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 				bool codeUpdated = false;
 				if (resp.updateType == update_FromBack || resp.updateType == update_FromMix) {
 					codeUpdated = CopyBackFile (string.Empty);
-					SingletonScriptable<LocalVerison>.instance.LocalMainVersion = SingletonScriptable<LocalVerison>.instance.BackMainVersion;
-					SingletonScriptable<LocalVerison>.instance.LocalSubVersion = SingletonScriptable<LocalVerison>.instance.BackSubVersion;
-					SingletonScriptable<LocalVerison>.instance.LocalMacroVersion = SingletonScriptable<LocalVerison>.instance.BackMacroVersion;
+					LocalVerison.instance.LocalMainVersion = LocalVerison.instance.BackMainVersion;
+					LocalVerison.instance.LocalSubVersion = LocalVerison.instance.BackSubVersion;
+					LocalVerison.instance.LocalMacroVersion = LocalVerison.instance.BackMacroVersion;
 					LocalPrefs.SaveToDisk ();
 				}
                 DeleteBackFile();

@@ -210,7 +210,7 @@ public class FXManager : SingletonBehaviour<FXManager>
 
     public GameObject PlayWorld(string fxFullName, Vector3 worldPos, System.Func<bool> userHalt, System.Action onFinish)
     {
-        GameObject fx = SingletonBehaviour<ObjectCache>.instance.CreateObject(fxFullName, false) as GameObject;
+        GameObject fx = ObjectCache.instance.CreateObject(fxFullName, false) as GameObject;
         if (fx == null)
         {
             Debug.LogError("no fx with name " + fxFullName);
@@ -222,7 +222,7 @@ public class FXManager : SingletonBehaviour<FXManager>
 
     public GameObject PlayWorld(string fxFullName, Vector3 worldPos, System.Action<GameObject, List<ParticleSystem>> onStart, System.Func<bool> userHalt, System.Action onFinish, bool needPs = false)
     {
-        GameObject fx = SingletonBehaviour<ObjectCache>.instance.CreateObject(fxFullName, false) as GameObject;
+        GameObject fx = ObjectCache.instance.CreateObject(fxFullName, false) as GameObject;
         if (fx == null)
         {
             Debug.LogError("no fx with name " + fxFullName);
@@ -234,7 +234,7 @@ public class FXManager : SingletonBehaviour<FXManager>
 
     public GameObject PlayLocal(string fxFullName, Transform parent, System.Func<bool> userHalt, System.Action onFinish)
     {
-        GameObject fx = SingletonBehaviour<ObjectCache>.instance.CreateObject(fxFullName, false) as GameObject;
+        GameObject fx = ObjectCache.instance.CreateObject(fxFullName, false) as GameObject;
         if (fx == null)
         {
             Debug.LogError("no fx with name " + fxFullName);
@@ -246,7 +246,7 @@ public class FXManager : SingletonBehaviour<FXManager>
 
     public GameObject PlayLocalNoPreempt(string fxFullName, Transform parent, System.Func<bool> userHalt, System.Action onFinish)
     {
-        GameObject fx = SingletonBehaviour<ObjectCache>.instance.CreateObject(fxFullName, false) as GameObject;
+        GameObject fx = ObjectCache.instance.CreateObject(fxFullName, false) as GameObject;
         if (fx == null)
         {
             Debug.LogError("no fx with name " + fxFullName);
@@ -259,7 +259,7 @@ public class FXManager : SingletonBehaviour<FXManager>
 
     public GameObject PlayLocal(string fxFullName, Transform parent, Vector3 localPos, Quaternion localRotation, System.Action<GameObject, List<ParticleSystem>> onStart, System.Func<bool> userHalt, System.Action onFinish, bool needPs = false)
     {
-        GameObject fx = SingletonBehaviour<ObjectCache>.instance.CreateObject(fxFullName, false) as GameObject;
+        GameObject fx = ObjectCache.instance.CreateObject(fxFullName, false) as GameObject;
         if (fx == null)
         {
             Debug.LogError("no fx with name " + fxFullName);
@@ -271,7 +271,7 @@ public class FXManager : SingletonBehaviour<FXManager>
 
     public GameObject PlayLocal(string fxFullName, Transform parent, System.Action<GameObject, List<ParticleSystem>> onStart, System.Func<bool> userHalt, System.Action onFinish, bool needPs = false)
     {
-        GameObject fx = SingletonBehaviour<ObjectCache>.instance.CreateObject(fxFullName, false) as GameObject;
+        GameObject fx = ObjectCache.instance.CreateObject(fxFullName, false) as GameObject;
         if (fx == null)
         {
             Debug.LogError("no fx with name " + fxFullName);

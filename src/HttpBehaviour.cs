@@ -86,7 +86,7 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
 
     static HttpBehaviour()
     {
-        var cfg = SingletonBehaviour<ResourceManager>.instance.LoadConfig();
+        var cfg = ResourceManager.instance.LoadConfig();
         TIME_OUT_SEC = (int)cfg["timeout"];
     }
 

@@ -42,7 +42,7 @@ public static class LightmapWrapper
 			// Only the far slot is filled. The last argument passes whether the scene has more
 			// than one map.
 			lightmapDatas [i].lightmapNear = null;
-			lightmapDatas [i].lightmapFar = (Texture2D)SingletonBehaviour<ObjectCache>.instance.SharedObject (
+			lightmapDatas [i].lightmapFar = (Texture2D)ObjectCache.instance.SharedObject (
 				ResTableFullNameWrapper.GetLightmapFullName(scene.name, time, i, lightmapCount > 1));
 		}
 		
@@ -70,7 +70,7 @@ public static class LightmapWrapper
 		{
 			lightmapDatas [i] = new LightmapData();
 			lightmapDatas [i].lightmapNear = null;
-			lightmapDatas [i].lightmapFar = (Texture2D)SingletonBehaviour<ObjectCache>.instance.SharedObject (lightmapFullNames[i]);
+			lightmapDatas [i].lightmapFar = (Texture2D)ObjectCache.instance.SharedObject (lightmapFullNames[i]);
 		}
 		
 		LightmapSettings.lightmaps = lightmapDatas;

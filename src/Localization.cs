@@ -26,7 +26,7 @@ public class Localization
 
     public void Refresh()
     {
-        byte[] bytes = SingletonBehaviour<ResourceManager>.instance.LoadLanguage(LocalLanguageWrapper.CurrentLanguageCodeStr);
+        byte[] bytes = ResourceManager.instance.LoadLanguage(LocalLanguageWrapper.CurrentLanguageCodeStr);
         mDictionary = new ByteReader(bytes).ReadDictionary();
     }
 

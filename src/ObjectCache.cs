@@ -28,7 +28,7 @@ public class ObjectCache : SingletonBehaviour<ObjectCache>
         {
             if (!set.ContainsKey(names[i]))
             {
-                UnityEngine.Object asset = SingletonBehaviour<ResourceManager>.instance.LoadAsset(names[i]);
+                UnityEngine.Object asset = ResourceManager.instance.LoadAsset(names[i]);
                 if (asset != null)
                     set.Add(names[i], asset);
             }

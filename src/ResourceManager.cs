@@ -26,12 +26,12 @@ public class ResourceManager : SingletonBehaviour<ResourceManager>
 
     string DownloadedFile(string relPath)
     {
-        return SingletonScriptable<PathManager>.instance.DownloadPath + "/" + relPath;
+        return PathManager.instance.DownloadPath + "/" + relPath;
     }
 
     string InstalledFile(string relPath)
     {
-        return SingletonScriptable<PathManager>.instance.installedDir + "/" + relPath;
+        return PathManager.instance.installedDir + "/" + relPath;
     }
 
     // null when neither a downloaded nor an installed file exists
@@ -65,7 +65,7 @@ public class ResourceManager : SingletonBehaviour<ResourceManager>
 
     public byte[] LoadCode()
     {
-        byte[] code = ReadFile(SingletonScriptable<PathManager>.instance.codeFile);
+        byte[] code = ReadFile(PathManager.instance.codeFile);
         return code ?? new byte[0];
     }
 

@@ -144,7 +144,7 @@ public class UIController : SingletonBehaviour<UIController>
 		if(manager == null)
 		{
 			string manName = ObjectName(window) + "UIManager";
-            System.Type type = SingletonBehaviour<CodeHelper>.instance.GetType(manName);
+            System.Type type = CodeHelper.instance.GetType(manName);
 			if(type != null)
 			{	
 				manager = (UIManager)window.AddComponent(type);
@@ -157,9 +157,9 @@ public class UIController : SingletonBehaviour<UIController>
     private void LoadMain(bool before3D = false, System.Action onFinished = null)
     {
         UIManager tempMan = uiManager;
-        SingletonBehaviour<ObjectCache>.instance.CacheAssets(false, groupName, null, 
+        ObjectCache.instance.CacheAssets(false, groupName, null, 
             delegate() {
-                GameObject window = SingletonBehaviour<ObjectCache>.instance.CreateObject(MainWindow, false) as GameObject;
+                GameObject window = ObjectCache.instance.CreateObject(MainWindow, false) as GameObject;
                 UIManager tempUIManager = checkUIManager(window);
                 
                 SetUILayer(window, before3D);
@@ -233,8 +233,8 @@ public class UIController : SingletonBehaviour<UIController>
         {
             MsgCenterT<int>.instance.Broadcast(3, null);
             SysDelegate.clearStatus();
-            Dictionary<string,object> reconnectcConfig = SingletonBehaviour<ResourceManager>.instance.LoadConfig();
-            SingletonBehaviour<HttpBehaviour>.instance.serverURL = (string)reconnectcConfig["LoginURL"];
+            Dictionary<string,object> reconnectcConfig = ResourceManager.instance.LoadConfig();
+            HttpBehaviour.instance.serverURL = (string)reconnectcConfig["LoginURL"];
             ResetMain("ui_win_start", true);
         }
     }
@@ -250,7 +250,7 @@ public class UIController : SingletonBehaviour<UIController>
     
     private void DoGC()
     {
-        SingletonBehaviour<ResourceManager>.instance.GarbageCollect(true);
+        ResourceManager.instance.GarbageCollect(true);
         Resources.UnloadUnusedAssets();
         System.GC.Collect();
     }
@@ -259,9 +259,9 @@ public class UIController : SingletonBehaviour<UIController>
     {
         obj.SetActive(false);
         GameObject.Destroy(obj);
-        if (SingletonBehaviour<InitBehaviour>.instance.NeedSaveMem == true)
+        if (InitBehaviour.instance.NeedSaveMem == true)
         {
-            SingletonBehaviour<ObjectCache>.instance.ClearGroup(groupName, false);
+            ObjectCache.instance.ClearGroup(groupName, false);
         }
         
         SysDelegate.clearAtlas();
@@ -336,9 +336,9 @@ public class UIController : SingletonBehaviour<UIController>
             Transform win = FindChild(name);
             if (win == null)
             {
-        		SingletonBehaviour<ObjectCache>.instance.CacheAssets(false, groupName, null, 
+        		ObjectCache.instance.CacheAssets(false, groupName, null, 
                     delegate() {
-        				GameObject window = SingletonBehaviour<ObjectCache>.instance.CreateObject(name, false) as GameObject;
+        				GameObject window = ObjectCache.instance.CreateObject(name, false) as GameObject;
         				UIManager tempUIManager = checkUIManager(window);
         				
         				UIDelegate.ResetPanelDepth(window, winRec.depthOffset);
@@ -537,9 +537,9 @@ public class UIController : SingletonBehaviour<UIController>
 		if (isShowingWindow == true)
 			return;
 		isShowingWindow = true;
-        SingletonBehaviour<ObjectCache>.instance.CacheAssets(false, groupName, null, 
+        ObjectCache.instance.CacheAssets(false, groupName, null, 
 		    delegate() {
-		        GameObject window = SingletonBehaviour<ObjectCache>.instance.CreateObject(name, false) as GameObject;
+		        GameObject window = ObjectCache.instance.CreateObject(name, false) as GameObject;
 		        
 				SetUILayer(window, before3D);
                 List<UIManager> windowsToHide = new List<UIManager>();
@@ -645,7 +645,7 @@ public class UIController : SingletonBehaviour<UIController>
     
     private void DoTransTo(string name, GameObject sender, object[] pars, bool before3D, bool destoryOld, System.Action onFinished = null, bool clear = false)
     {
-        GameObject window = SingletonBehaviour<ObjectCache>.instance.CreateObject(name, false) as GameObject;
+        GameObject window = ObjectCache.instance.CreateObject(name, false) as GameObject;
         
 		SetUILayer(window, before3D);
         //save to Windows
@@ -761,7 +761,7 @@ public class UIController : SingletonBehaviour<UIController>
             
         if (name != currentWindow)
         {
-            SingletonBehaviour<ObjectCache>.instance.CacheAssets(false, groupName, null, 
+            ObjectCache.instance.CacheAssets(false, groupName, null, 
                 delegate() {
                     DoTransTo(name, sender, pars, before3D, destoryOld, onFinished, clear);
                 }, new string[]{name});
