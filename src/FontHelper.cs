@@ -42,7 +42,7 @@ public class FontHelper : SingletonBehaviour<FontHelper> {
 		// Unity's overloaded comparison makes a destroyed component equal null, so a late callback
 		// then broadcasts nothing.
 		if(this != null){
-			MsgCenterT<int>.instance.Broadcast(1, null);
+			MsgCenterT<int>.instance.Broadcast(SysMsgDef.Notify_FontTextureChanged, null);
 		}
 	}
 }

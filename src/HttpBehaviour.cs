@@ -110,9 +110,7 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
 
     public static byte[] ToBase64Bytes(byte[] bytes)
     {
-        string str = System.Convert.ToBase64String(bytes);
-        var c = str.ToCharArray();
-        return System.Text.Encoding.UTF8.GetBytes(c, 0, c.Length);
+        return System.Text.Encoding.UTF8.GetBytes(System.Convert.ToBase64String(bytes));
     }
     
     private string ParseError(string error)
@@ -179,7 +177,7 @@ public class HttpBehaviour : SingletonBehaviour<HttpBehaviour>
             {
                 MsgCenterT<int>.instance.Broadcast(EventId.MSG_HAVE_LOADED, requestID);
             }
-            MsgCenterT<int>.instance.Broadcast(EventId.MSG_TIME_OUT, (int)ExceptionConst.ID_SERVER_FAILED);//timeout: 900
+            MsgCenterT<int>.instance.Broadcast(EventId.MSG_TIME_OUT, ExceptionConst.ID_SERVER_FAILED);//timeout: 900
         };
         try
         {
