@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using LocalUtils;
 using LocalUtils.Animations;
-using UIDelegate = MarkChangedHelper;
 
 public class UIController : SingletonBehaviour<UIController>
 {
@@ -164,9 +163,9 @@ public class UIController : SingletonBehaviour<UIController>
                 
                 SetUILayer(window, before3D);
                 
-                UIDelegate.ResetPanelDepth(window, 0);
+                MarkChangedHelper.ResetPanelDepth(window, 0);
                 window.SetActive(true);
-                UIDelegate.Reshow(window);
+                MarkChangedHelper.Reshow(window);
                 Utils.SetLayer(window, NoShow);
                 if(tempUIManager != null)
                 {
@@ -183,7 +182,7 @@ public class UIController : SingletonBehaviour<UIController>
                         
                         SetUILayer(window, before3D);
                         
-                        UIDelegate.ResetAnchor(window);
+                        MarkChangedHelper.ResetAnchor(window);
                         tempUIManager.ShowUI();
                         
                         tempUIManager.doEnable();
@@ -222,7 +221,7 @@ public class UIController : SingletonBehaviour<UIController>
     
     void Start()
     {
-        MsgCenterT<int>.instance.Subscribe(2, onReConnect);
+        MsgCenterT<int>.instance.Subscribe(SysMsgDef.Notify_SessionExpired, onReConnect);
        
         LoadMain(true, null);
     }
@@ -231,7 +230,7 @@ public class UIController : SingletonBehaviour<UIController>
     {
         if(!uiManager.gameObject.name.Equals("ui_win_start"))
         {
-            MsgCenterT<int>.instance.Broadcast(3, null);
+            MsgCenterT<int>.instance.Broadcast(SysMsgDef.Notify_Battle_Recyle, null);
             SysDelegate.clearStatus();
             Dictionary<string,object> reconnectcConfig = ResourceManager.instance.LoadConfig();
             HttpBehaviour.instance.serverURL = (string)reconnectcConfig["LoginURL"];
@@ -341,9 +340,9 @@ public class UIController : SingletonBehaviour<UIController>
         				GameObject window = ObjectCache.instance.CreateObject(name, false) as GameObject;
         				UIManager tempUIManager = checkUIManager(window);
         				
-        				UIDelegate.ResetPanelDepth(window, winRec.depthOffset);
+        				MarkChangedHelper.ResetPanelDepth(window, winRec.depthOffset);
         				window.SetActive(true);
-                        UIDelegate.Reshow(window);
+                        MarkChangedHelper.Reshow(window);
                         Utils.SetLayer(window, NoShow);
         				if(tempUIManager != null)
         				{
@@ -359,7 +358,7 @@ public class UIController : SingletonBehaviour<UIController>
         						
         						MakeRelation(window, UIRoot);
         						SetUILayer(window, winRec.before3D);
-        						UIDelegate.ResetAnchor(window);
+        						MarkChangedHelper.ResetAnchor(window);
         						tempUIManager.ShowUI();
         						
         						tempUIManager.doEnable();
@@ -418,7 +417,7 @@ public class UIController : SingletonBehaviour<UIController>
                         backShowWindow.gameObject.SetActive(true);
                         UIManager back = backShowWindow.GetComponent<UIManager>();
                         back.doUnhide();
-                        UIDelegate.Reshow(back.gameObject);
+                        MarkChangedHelper.Reshow(back.gameObject);
                     }
                 }
                 
@@ -489,7 +488,7 @@ public class UIController : SingletonBehaviour<UIController>
     
     public int CalcDepthOffset()
     {
-        return UIDelegate.CalcDepthOffset(uiManager.gameObject);
+        return MarkChangedHelper.CalcDepthOffset(uiManager.gameObject);
     }
     
     private Vector3 CalcWindowPosition(GameObject oldWindow)
@@ -513,7 +512,7 @@ public class UIController : SingletonBehaviour<UIController>
                 time = Time.realtimeSinceStartup;
             }
             trans.localScale = new Vector3(1, 1, 1);
-            UIDelegate.MarkPanelChanged(obj);
+            MarkChangedHelper.MarkPanelChanged(obj);
         }
         else
         {
@@ -553,11 +552,11 @@ public class UIController : SingletonBehaviour<UIController>
                         windowsToHide.Add(windowInfoManager);
                     }
                 }
-                int depthOffset = UIDelegate.CalcDepthOffset(uiManager.gameObject);
-                UIDelegate.ResetPanelDepth(window, depthOffset);
+                int depthOffset = MarkChangedHelper.CalcDepthOffset(uiManager.gameObject);
+                MarkChangedHelper.ResetPanelDepth(window, depthOffset);
 
 				window.SetActive(true);
-				UIDelegate.Reshow(window);
+				MarkChangedHelper.Reshow(window);
                 Utils.SetLayer(window, NoShow);
                 UIManager tempUIManager = checkUIManager(window);
                 if(tempUIManager != null)
@@ -576,7 +575,7 @@ public class UIController : SingletonBehaviour<UIController>
 
 						MakeRelation(window, UIRoot);
 						SetUILayer(window, before3D);
-						UIDelegate.ResetAnchor(window);
+						MarkChangedHelper.ResetAnchor(window);
 						tempUIManager.ShowUI();
 
 						tempUIManager.doEnable();
@@ -663,11 +662,11 @@ public class UIController : SingletonBehaviour<UIController>
 			{
 				Windows.RemoveAt(Windows.Count - 1);
 			}
-		int depthOffset = UIDelegate.CalcDepthOffset(uiManager.gameObject);
-		UIDelegate.ResetPanelDepth(window, depthOffset);
+		int depthOffset = MarkChangedHelper.CalcDepthOffset(uiManager.gameObject);
+		MarkChangedHelper.ResetPanelDepth(window, depthOffset);
 
 		window.SetActive(true);
-        UIDelegate.Reshow(window);
+        MarkChangedHelper.Reshow(window);
         Utils.SetLayer(window, NoShow);
 		UIManager tempUIManager = checkUIManager(window);
 		if(tempUIManager != null)
@@ -691,7 +690,7 @@ public class UIController : SingletonBehaviour<UIController>
 
 				MakeRelation(window, UIRoot);
 				SetUILayer(window, before3D);
-				UIDelegate.ResetAnchor(window);
+				MarkChangedHelper.ResetAnchor(window);
 				tempUIManager.ShowUI();
 
 				tempUIManager.doEnable();
