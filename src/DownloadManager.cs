@@ -274,7 +274,7 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 
 					if (first) {
 						if (showDownloadState != null)
-							showDownloadState (UpdateState.Decompress, 0, (int)zipEnt.Size);
+							showDownloadState (UpdateState.unZip, 0, (int)zipEnt.Size);
 						first = false;
 					}
 
@@ -288,9 +288,9 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 						}
 					}
 					if (showDownloadState != null)
-						showDownloadState (UpdateState.Decompress, 0, 0);
+						showDownloadState (UpdateState.unZip, 0, 0);
 
-					using (Stream @is = zipInstance.GetInputStream (zipEnt)) {
+					using (Stream entryStream = zipInstance.GetInputStream (zipEnt)) {
 						string fileName = path + "/" + zipEnt.Name;
 						if (zipEnt.Name.EndsWith ("svn")) {
 							Debug.Log ("");
@@ -302,20 +302,20 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 
 						int len = 0;
 						byte[] buffer = new byte[16384];
-						while ((len = @is.Read (buffer, 0, 16384)) > 0) {
+						while ((len = entryStream.Read (buffer, 0, buffer.Length)) > 0) {
 							fsw.Write (buffer, 0, len);
 							if (showDownloadState != null)
-								showDownloadState (UpdateState.Decompress, len, (int)zipEnt.Size);
+								showDownloadState (UpdateState.unZip, len, (int)zipEnt.Size);
 							yield return null;
 						}
-						@is.Flush ();
-						@is.Close ();
+						entryStream.Flush ();
+						entryStream.Close ();
 						fsw.Flush ();
 						fsw.Close ();
 					}
 
 					if (showDownloadState != null)
-						showDownloadState (UpdateState.Decompress, 0, 0);
+						showDownloadState (UpdateState.unZip, 0, 0);
 				}
 			}
 			if (InBattle)
@@ -509,10 +509,10 @@ public class DownloadManager : SingletonBehaviour<DownloadManager>
 						count ++;
 					}));
 				
-			}, delegate(string error1) {
+			}, delegate(string error) {
 				isError = true;
 				if (updateError != null)
-					updateError(error1);
+					updateError(error);
 			}, delegate(float progress) {
 				showDownloadState(UpdateState.Update, (int)(fileSize * i + fileSize * progress), fileSize * files.Count);
 			});

@@ -2,6 +2,5 @@ public enum UpdateState
 {
 	CheckResource,
 	Update,
-	unZip,
-	Decompress = unZip
+	unZip
 }
