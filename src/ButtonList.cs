@@ -476,8 +476,7 @@ public class ButtonList : MonoBehaviour
     /// </summary>
     void Disable(Transform button)
     {
-        var btn = button;
-        Utils.Traverse(btn, child =>
+        Utils.Traverse(button, child =>
         {
             var col = Unity45Updater.GetCollider(child);
             if (col != null)
@@ -494,8 +493,7 @@ public class ButtonList : MonoBehaviour
     /// </summary>
     void Enable(Transform button)
     {
-        var btn = button;
-        Utils.Traverse(btn, child =>
+        Utils.Traverse(button, child =>
         {
             var col = Unity45Updater.GetCollider(child);
             if (col != null)

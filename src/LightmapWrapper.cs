@@ -87,8 +87,7 @@ public static class LightmapWrapper
 		string debugStr = string.Empty;
 		Debug.Log("try save lightmap info of " + scene.name);
 
-		Renderer[] rs0 = scene.GetComponentsInChildren<Renderer>();
-		List<Renderer> rs = new List<Renderer>(rs0);
+		List<Renderer> rs = new List<Renderer>(scene.GetComponentsInChildren<Renderer>());
 
 		List<LightmapInfo> infoList = new List<LightmapInfo>();
 		

@@ -23,8 +23,7 @@ public class LogoScript : MonoBehaviour {
 		// the whole layout fits on screen.
 		xscale = Screen.width / DesignWidth;
 		yscale = Screen.height/ DesignHeight;
-		float test = Mathf.Min(xscale,yscale);
-		scale = test;
+		scale = Mathf.Min(xscale,yscale);
 	}
 	
 	void Awake(){
@@ -32,10 +31,10 @@ public class LogoScript : MonoBehaviour {
 		alert.SetActive(false);
 		this.Init();
 		transform.localScale = new Vector3(scale,scale,scale);
-		float test = Mathf.Max(xscale,yscale);
+		float maxScale = Mathf.Max(xscale,yscale);
 		// Scaling by max over min inside the parent gives the background a net scale of 2,
 		// covering both axes.
-		background.gameObject.transform.localScale = new Vector3(test/ scale,test/ scale,1f);
+		background.gameObject.transform.localScale = new Vector3(maxScale/ scale,maxScale/ scale,1f);
 	}
 
 	private bool isLoadScene;

@@ -95,12 +95,12 @@ public static class QualityManager
 
 	private static void ReloadQualityVars(int gLevel)
 	{
-		IResTable gradapTable = ResTableContainer.GetTable ("graphicMatrix");
+		IResTable graphicMatrixTable = ResTableContainer.GetTable ("graphicMatrix");
 
 		// There is one row per level, keyed by the level as text. Columns 0 to 9 must exist.
 		// Column 10 decides lightmaps when present; otherwise hasLightmap keeps its previous
 		// value, false at start.
-		string[] rows = gradapTable.GetRowAll (gLevel.ToString ());
+		string[] rows = graphicMatrixTable.GetRowAll (gLevel.ToString ());
 		hitFx = rows [0].TryParse (0) > 0;
 		soulFx = rows [1].TryParse (0) > 0;
 		starFx = rows [2].TryParse (0) > 0;
@@ -228,9 +228,9 @@ public static class QualityManager
 			// With a threshold of 1, one finished detection is enough. For example, a sum of 5
 			// over 2 battles gives 2.5, which Mathf.RoundToInt rounds to the even value 2.
 			if (detectedBattleCnt >= DETECT_TOTAL_BAT_CNT) {
-				float progress = detectedSumGLevel / (float)detectedBattleCnt;
+				float averageGLevel = detectedSumGLevel / (float)detectedBattleCnt;
 
-				gLevel = Mathf.RoundToInt (progress);
+				gLevel = Mathf.RoundToInt (averageGLevel);
 
 				ResetBattleGraphicLevel (gLevel);
 

@@ -45,8 +45,7 @@ public class ScaleManager : SingletonBehaviour<ScaleManager>
 
         // The smaller ratio fits the design inside the screen: 1280x720 on 1920x1200 gives 1.5 and
         // about 1.67, so scale is 1.5; Scale stays 1 until Init runs.
-        float Scale = Mathf.Min(xRate, yRate);
-        scale = Scale;
+        scale = Mathf.Min(xRate, yRate);
     }
     public float Scale
     {
