@@ -1,1 +1,2 @@
 public delegate void OnServerResponse(string httpErr);
+public delegate void OnServerResponse<ResponseT>(string httpErr, ResponseT response);

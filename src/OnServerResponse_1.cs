@@ -1,1 +1,0 @@
-public delegate void OnServerResponse<ResponseT>(string httpErr, ResponseT response);
